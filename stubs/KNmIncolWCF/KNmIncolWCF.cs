@@ -120,10 +120,14 @@ namespace KNmIncolWCFStub
             }
         }
 
+        /// <summary>
+        /// The table names joined by commas: the contract gives this operation no known type for
+        /// object[], so its result must be a plain value.
+        /// </summary>
         public object AS_GetProviderNames()
         {
             Call("AS_GetProviderNames");
-            return Query("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", new object[0]).Select(r => r[0]).ToArray();
+            return string.Join(",", Query("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", new object[0]).Select(r => r[0]));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)

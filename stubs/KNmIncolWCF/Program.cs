@@ -19,6 +19,7 @@ namespace KNmIncolWCFStub
 
             string address = "net.tcp://localhost:" + args[0] + "/IKNmIncolWCF";
             ServiceHost host = new ServiceHost(typeof(KNmIncolWCF));
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000 });
             ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKNmIncolWCF), new NetTcpBinding(SecurityMode.None), address);
             foreach (OperationDescription operation in endpoint.Contract.Operations)
             {
