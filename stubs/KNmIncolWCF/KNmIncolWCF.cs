@@ -83,9 +83,9 @@ namespace KNmIncolWCFStub
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("ProgramLogin", pDataIN.Length > 0 ? pDataIN[0] : null);
-            string loginUser = pDataIN.Length > 0 ? pDataIN[0] as string : null;
-            if (string.IsNullOrEmpty(loginUser))
+            object loginUser = pDataIN.Length > 0 ? pDataIN[0] : null;
+            Log("ProgramLogin", loginUser);
+            if (string.IsNullOrEmpty(loginUser as string))
             {
                 pDataOUT = new object[0];
                 pStError = "Login refused: no user given";
@@ -97,7 +97,7 @@ namespace KNmIncolWCFStub
                 pStError = "Login refused: wrong password for " + loginUser;
                 return 1;
             }
-            user = loginUser;
+            user = (string)loginUser;
             pDataOUT = new object[] { user, OperationContext.Current.SessionId };
             pStError = "";
             return 0;
