@@ -244,15 +244,15 @@ namespace KNmIncolBD
         /// <summary>
         /// Rebuilds the channel and repeats the login. A login result of 1 is treated as failure
         /// and raised with the service's error text. A login that itself hits a communication or
-        /// timeout error returns 0 (see ProgramLogin), so no exception is raised and the caller
-        /// goes on to retry its request.
+        /// timeout error returns 0 with 0 as its output (see ProgramLogin); it is raised the same
+        /// way, so the request is not repeated on a session that is not logged in.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
             // The login output and error text overwrite g_data_out and g_Txterror on every
             // reconnection.
-            if (this.ProgramLogin((Object)g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (this.ProgramLogin((Object)g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
             return;
         }
@@ -262,7 +262,9 @@ namespace KNmIncolBD
 
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel is created on each call. The previous channel is not closed here.
+            // A new channel is created on each call. The previous one is closed as Dispose does,
+            // or aborted when closing fails, as it may be broken when this runs to reconnect.
+            try { Dispose(); } catch (Exception) { ((System.ServiceModel.IClientChannel)com).Abort(); }
             com = new ServiceWrapper<KNmIncolBD.ServiceReference.IKNmIncolWCF>(valueA, valueB).Channel;
             return;
         }
