@@ -252,7 +252,7 @@ namespace KNmIncolBD
             Set_Appserver(g_valueA, g_valueB);
             // The login output and error text overwrite g_data_out and g_Txterror on every
             // reconnection.
-            if (this.ProgramLogin((Object)g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
             return;
         }
@@ -288,7 +288,7 @@ namespace KNmIncolBD
                 Object[] arr_data_in = (object[])p_data_in;
                 Object[] pp_data_out;
                 int pp_valor = this.com.ProgramLogin(arr_data_in,out pp_data_out,out p_txtError);
-                p_data_out = (object)pp_data_out;
+                p_data_out = pp_data_out;
                 return pp_valor;
             }
             catch (System.ServiceModel.FaultException e) { throw new COMException(e.Message); }
@@ -296,13 +296,13 @@ namespace KNmIncolBD
             {
                 // Communication and timeout errors during login do not throw. They return 0, put 0
                 // in p_data_out and put the exception message in p_txtError.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             }
             catch (System.TimeoutException e) 
             {                 
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             }
@@ -384,8 +384,7 @@ namespace KNmIncolBD
             try
             {
                 Object[] arr_data_in = (object[])pDataIN;
-                int pp_valor = com.GenerarRMT(arr_data_in);
-                return pp_valor;
+                return com.GenerarRMT(arr_data_in);
             }
             catch (System.ServiceModel.FaultException e) { throw new COMException(e.Message); }
             catch (System.ServiceModel.CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
@@ -416,7 +415,7 @@ namespace KNmIncolBD
                 Object[] pp_data_out;
 
                 int pp_valor = this.com.EjecutarSQL (arr_data_in, out pp_data_out, out pStError);
-                pDataOUT = (object)pp_data_out;
+                pDataOUT = pp_data_out;
 
                 return pp_valor;
             }
@@ -430,7 +429,7 @@ namespace KNmIncolBD
                 Object[] pp_data_out;
 
                 int pp_valor = this.com.EjecutarSQL(arr_data_in, out pp_data_out, out pStError);
-                pDataOUT = (object)pp_data_out;
+                pDataOUT = pp_data_out;
 
                 return pp_valor;
             }
@@ -441,7 +440,7 @@ namespace KNmIncolBD
                 Object[] pp_data_out;
 
                 int pp_valor = this.com.EjecutarSQL(arr_data_in, out pp_data_out, out pStError);
-                pDataOUT = (object)pp_data_out;
+                pDataOUT = pp_data_out;
 
                 return pp_valor;
             }
@@ -463,7 +462,7 @@ namespace KNmIncolBD
                     channel.Abort();
                     return;
                 }
-                ((System.ServiceModel.ICommunicationObject)(channel)).Close();    
+                channel.Close();
             }            
         }
     }
