@@ -49,45 +49,45 @@ namespace KNmIncolBD
         /// Endpoint arguments kept so InicializaServer can rebuild the same channel. They must be
         /// set by Set_Appserver before any reconnection can work.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public Object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData)
         {
-            Object lOwnerData;
+            Object lResult;
 
             try
             {
                 // A COM client cannot take a .NET null here, so a null result is returned as
                 // DBNull.Value.
-                lOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lOwnerData == null)
+                lResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lResult == null)
                 {
                     return DBNull.Value;
                 }
-                return lOwnerData;
+                return lResult;
             }
             catch (System.ServiceModel.FaultException e) { throw new COMException(e.Message); }
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                lOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lOwnerData == null)
+                lResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lResult == null)
                 {
                     return DBNull.Value;
                 }
-                return lOwnerData;
+                return lResult;
             }
             catch (System.TimeoutException e)
             {
                 InicializaServer();
-                lOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lOwnerData == null)
+                lResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lResult == null)
                 {
                     return DBNull.Value;
                 }
-                return lOwnerData;
+                return lResult;
             }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -116,33 +116,33 @@ namespace KNmIncolBD
                 arr_params[0] = Params;
             }
 
-            Object lOwnerData;
+            Object lResult;
 
             try
             {
-                lOwnerData = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
+                lResult = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
                 // The caller's Params is overwritten with "" after the call, so parameter values
                 // returned by the service in arr_params are not passed back.
                 Params = "";
                 
-                return lOwnerData;
+                return lResult;
             }
             catch (System.ServiceModel.FaultException e) { throw new COMException(e.Message); }
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                lOwnerData = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
+                lResult = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
                 Params = "";
                 
-                return lOwnerData;
+                return lResult;
             }
             catch (System.TimeoutException e)
             {
                 InicializaServer();
-                lOwnerData = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
+                lResult = com.AS_GetRecords( ProviderName,  Count, out RecsOut, Options, CommandText, ref arr_params, ref OwnerData);
                 Params = "";
                 
-                return lOwnerData;
+                return lResult;
             }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -249,7 +249,7 @@ namespace KNmIncolBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // The login output and error text overwrite g_data_out and g_Txterror on every
             // reconnection.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -260,8 +260,8 @@ namespace KNmIncolBD
         public void Set_Appserver (string valueA, string valueB)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = valueA;
+            g_port = valueB;
             // A new channel is created on each call. The previous one is closed as Dispose does,
             // or aborted when closing fails, as it may be broken when this runs to reconnect.
             try { Dispose(); } catch (Exception) { ((System.ServiceModel.IClientChannel)com).Abort(); }
